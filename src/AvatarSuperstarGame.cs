@@ -15,14 +15,12 @@ using DRARAVAN.Input;
 using DRARAVAN.Drawing;
 using DRARAVAN.Drawing.Animation;
 using DRARAVAN.Drawing.Particles;
-using DRARAVAN.Multimedia;
 using DRARAVAN.Multimedia.Audio;
 using DRARAVAN.Audio.SignalProcessing;
 using DRARAVAN.Audio.SignalProcessing.Processors;
 using DRARAVAN.Avatars;
 using DRARAVAN.Drawing.UI;
 using DRARAVAN.Timers;
-using DRARAVAN.Storage;
 
 namespace DRARAVAN.AvatarSuperstar
 {
