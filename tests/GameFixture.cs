@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using DRARAVAN.AvatarSuperstar;
@@ -153,8 +155,28 @@ namespace DRARAVAN.Tests
         }
     }
 
+    /// <summary>
+    /// The game out of trial, with MUSIC_FOLDER at two tagged .ogg files (sox and oggenc).
+    /// </summary>
     public sealed class FullGameFixture : GameFixture
     {
+        static FullGameFixture()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "superstar-music-" + Environment.ProcessId);
+            Directory.CreateDirectory(folder);
+            Exec("sox", "-n -r 22050 -b 16 -c 1 " + folder + "/tone.wav synth 6 sine 440 vol 0.5");
+            Exec("oggenc", "-Q -t \"Tone A440\" -a \"Test Artist\" -l \"Test Album\" -o " + folder + "/1.ogg " + folder + "/tone.wav");
+            Exec("oggenc", "-Q -t \"Low Tone\" -a \"Other Artist\" -o " + folder + "/2.ogg " + folder + "/tone.wav");
+            File.Delete(folder + "/tone.wav");
+            Environment.SetEnvironmentVariable("MUSIC_FOLDER", folder);
+        }
+
+        static void Exec(string file, string arguments)
+        {
+            using (Process process = Process.Start(file, arguments))
+                process.WaitForExit();
+        }
+
         public FullGameFixture()
             : base(false)
         {
