@@ -1,4 +1,4 @@
-using System;
+using System.IO;
 using Microsoft.Xna.Framework.Audio;
 
 namespace DRARAVAN.Audio
@@ -10,21 +10,33 @@ namespace DRARAVAN.Audio
     {
         public static readonly SoundManager Instance = new SoundManager();
 
-        /// <summary>Loads Content/name.xgs, Content/name.xwb and Content/name.xsb.</summary>
+        AudioEngine _engine;
+        WaveBank _waveBank;
+        SoundBank _soundBank;
+
+        /// <summary>
+        /// Loads Content/name.xgs, Content/name.xwb and Content/name.xsb. MonoGame opens them
+        /// through TitleContainer, which takes paths relative to the program folder.
+        /// </summary>
         public void Load(string name)
         {
-            throw new NotImplementedException();
+            string path = Path.Combine("Content", name);
+            _engine = new AudioEngine(path + ".xgs");
+            _waveBank = new WaveBank(_engine, path + ".xwb");
+            _soundBank = new SoundBank(_engine, path + ".xsb");
         }
 
         public Cue PlayInstance(string cueName)
         {
-            throw new NotImplementedException();
+            Cue cue = _soundBank.GetCue(cueName);
+            cue.Play();
+            return cue;
         }
 
         /// <summary>Runs the engine's per-frame work.</summary>
         public void Update()
         {
-            throw new NotImplementedException();
+            _engine.Update();
         }
     }
 }

@@ -1,75 +1,211 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Threading;
 using Microsoft.Xna.Framework.Audio;
 using DRARAVAN.Multimedia.Audio;
 
 namespace DRARAVAN.Audio.SignalProcessing.Processors
 {
+    /// <summary>
+    /// The source that reads a microphone (16-bit mono), capturing while the DSP runs.
+    /// </summary>
     public class MicInputProcessor : Processor, IDisposable
     {
-        public MicInputProcessor(Microphone microphone) { throw new NotImplementedException(); }
-        public void Dispose() { throw new NotImplementedException(); }
+        Microphone _microphone;
+
+        public MicInputProcessor(Microphone microphone)
+        {
+            _microphone = microphone;
+            // MonoGame's OpenAL microphone hands out no data while BufferReady has no handler.
+            _microphone.BufferReady += new EventHandler<EventArgs>(_microphone_BufferReady);
+        }
+
+        void _microphone_BufferReady(object sender, EventArgs e)
+        {
+        }
+
+        internal override int SampleRate
+        {
+            get { return _microphone.SampleRate; }
+        }
+
+        internal override void Start(DSP dsp)
+        {
+            base.Start(dsp);
+            _microphone.Start();
+        }
+
+        internal override void Stop()
+        {
+            _microphone.Stop();
+        }
+
+        internal override int Process(byte[] data, int count)
+        {
+            return _microphone.GetData(data);
+        }
+
+        public void Dispose()
+        {
+            _microphone.Stop();
+            _microphone.BufferReady -= new EventHandler<EventArgs>(_microphone_BufferReady);
+        }
     }
 
+    /// <summary>
+    /// The source that plays 16-bit mono PCM from memory, once or looping.
+    /// </summary>
     public class SourceDataProcessor : Processor
     {
         public bool Loop;
-        public SourceDataProcessor(RawPCMData data) { throw new NotImplementedException(); }
-        public int Position { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+
+        RawPCMData _data;
+        int _offset;
+
+        public SourceDataProcessor(RawPCMData data)
+        {
+            _data = data;
+        }
+
+        /// <summary>The next sample to play.</summary>
+        public int Position
+        {
+            get { return _offset / 2; }
+            set { _offset = value * 2; }
+        }
+
+        internal override int SampleRate
+        {
+            get { return _data.SampleRate; }
+        }
+
+        internal override int Process(byte[] data, int count)
+        {
+            int length = _data.Data.Length & ~1;
+            if (_offset >= length)
+            {
+                if (!Loop || length == 0)
+                    return -1;
+                _offset = 0;
+            }
+            count = Math.Min(data.Length, length - _offset);
+            Buffer.BlockCopy(_data.Data, _offset, data, 0, count);
+            _offset += count;
+            return count;
+        }
     }
 
+    /// <summary>
+    /// Records the bytes passing through into memory until its capacity is full.
+    /// </summary>
     public class MemoryRecordProcessor : Processor
     {
-        public MemoryRecordProcessor(int capacity) { throw new NotImplementedException(); }
-        public void StartRecord() { throw new NotImplementedException(); }
-        public bool Recording { get { throw new NotImplementedException(); } }
-        public int BytesRecorded { get { throw new NotImplementedException(); } }
-        public byte[] GetData() { throw new NotImplementedException(); }
+        byte[] _buffer;
+        volatile int _recorded;
+        volatile bool _recording;
+
+        public MemoryRecordProcessor(int capacity)
+        {
+            _buffer = new byte[capacity];
+        }
+
+        /// <summary>Starts a new recording, dropping the previous one.</summary>
+        public void StartRecord()
+        {
+            _recorded = 0;
+            _recording = true;
+        }
+
+        public bool Recording
+        {
+            get { return _recording; }
+        }
+
+        public int BytesRecorded
+        {
+            get { return _recorded; }
+        }
+
+        /// <summary>A copy of the recorded bytes.</summary>
+        public byte[] GetData()
+        {
+            byte[] data = new byte[_recorded];
+            Buffer.BlockCopy(_buffer, 0, data, 0, data.Length);
+            return data;
+        }
+
+        internal override int Process(byte[] data, int count)
+        {
+            if (_recording)
+            {
+                int n = Math.Min(count, _buffer.Length - _recorded);
+                Buffer.BlockCopy(data, 0, _buffer, _recorded, n);
+                _recorded += n;
+                if (_recorded == _buffer.Length)
+                    _recording = false;
+            }
+            return count;
+        }
     }
 
-    public class RawToRealProcessorGroup : Processor
-    {
-        public void Add(Processor processor) { throw new NotImplementedException(); }
-    }
-
-    public class RealLevelsProcessor : Processor
-    {
-        public float PeakLevel { get { throw new NotImplementedException(); } }
-    }
-
-    public class RealToSpectralGroup : Processor
-    {
-        public int OverSampling;
-        public int FFTSize;
-        public bool Active = true;
-        public void Add(Processor processor) { throw new NotImplementedException(); }
-    }
-
-    public struct FrequencyReading
-    {
-        public float Value;
-        public float Magnitude;
-    }
-
-    public class AnaylzeProcessor : Processor
-    {
-        public FrequencyReading PrimaryFrequency { get { throw new NotImplementedException(); } }
-    }
-
-    public class AutoTuner : Processor
-    {
-    }
-
-    public class DelayProcessor : Processor
-    {
-        public TimeSpan Delay;
-        public float Decay;
-        public bool Active = true;
-    }
-
+    /// <summary>
+    /// Plays the blocks on the speakers through a DynamicSoundEffectInstance. Blocks wait in a
+    /// queue of their own and are submitted from BufferNeeded, which MonoGame raises on the game
+    /// thread (the only thread that may touch the instance's buffer queue) once at Play and then
+    /// once per finished buffer; while the DSP runs but no block is ready, a short silence keeps
+    /// the events coming. With WaitForOutput the DSP thread waits while more than MaxBuffers
+    /// blocks are pending, so a memory source plays in real time.
+    /// </summary>
     public class OutputProcessor : Processor, IDisposable
     {
+        const int MaxBuffers = 6;
+
         public bool WaitForOutput;
-        public void Dispose() { throw new NotImplementedException(); }
+
+        DynamicSoundEffectInstance _instance;
+        ConcurrentQueue<byte[]> _queue = new ConcurrentQueue<byte[]>();
+        byte[] _silence = new byte[2048];
+
+        internal override void Start(DSP dsp)
+        {
+            base.Start(dsp);
+            if (_instance == null)
+            {
+                _instance = new DynamicSoundEffectInstance(dsp.SampleRate, AudioChannels.Mono);
+                _instance.BufferNeeded += new EventHandler<EventArgs>(_instance_BufferNeeded);
+            }
+            _instance.Play();
+        }
+
+        void _instance_BufferNeeded(object sender, EventArgs e)
+        {
+            byte[] buffer;
+            if (_queue.IsEmpty && Dsp.Running)
+                _instance.SubmitBuffer(_silence);
+            while (_queue.TryDequeue(out buffer))
+                _instance.SubmitBuffer(buffer);
+        }
+
+        internal override void Stop()
+        {
+            _instance.Stop();
+            _queue.Clear();
+        }
+
+        internal override int Process(byte[] data, int count)
+        {
+            byte[] buffer = new byte[count];
+            Buffer.BlockCopy(data, 0, buffer, 0, count);
+            _queue.Enqueue(buffer);
+            while (WaitForOutput && !Dsp.Stopping && _queue.Count + _instance.PendingBufferCount > MaxBuffers)
+                Thread.Sleep(5);
+            return count;
+        }
+
+        public void Dispose()
+        {
+            if (_instance != null)
+                _instance.Dispose();
+        }
     }
 }
