@@ -7,6 +7,7 @@
 # after capture starts (the monitor's fragment latency).
 # Usage (bash):  . stubs/audio.sh start voice.wav   (sourced, XDG_RUNTIME_DIR stays exported)
 #                . stubs/audio.sh stop
+#                bash stubs/audio.sh run voice.wav COMMAND...   (start, run, stop; COMMAND's status)
 # Run as a command, export XDG_RUNTIME_DIR=${AUDIO_RUNTIME_DIR:-/tmp/pulse-game} for the game.
 export XDG_RUNTIME_DIR="${AUDIO_RUNTIME_DIR:-/tmp/pulse-game}"
 case "$1" in
@@ -26,7 +27,16 @@ stop)
     rm -f "$XDG_RUNTIME_DIR/feeder.pid"
     pulseaudio -k
     ;;
+run)
+    wav="$2"
+    shift 2
+    bash "${BASH_SOURCE[0]}" start "$wav" || exit 1
+    "$@"
+    status=$?
+    bash "${BASH_SOURCE[0]}" stop
+    exit $status
+    ;;
 *)
-    echo "usage: . stubs/audio.sh start FILE.wav | stop" >&2
+    echo "usage: . stubs/audio.sh start FILE.wav | stop | run FILE.wav COMMAND..." >&2
     ;;
 esac
