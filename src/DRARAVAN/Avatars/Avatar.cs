@@ -17,42 +17,67 @@ namespace DRARAVAN.Avatars
     {
         public AvatarExpression Expression;
         public AvatarAnimationSet Animations;
+        private AvatarRenderer _renderer;
+        private Matrix[] _bones;
+        private Entity[] _parts;
 
         /// <summary>An avatar of a random description.</summary>
         public Avatar(bool random)
+            : this(AvatarDescription.CreateRandom())
         {
-            throw new NotImplementedException();
         }
 
         /// <summary>The avatar of the gamer signed in on that controller.</summary>
         public Avatar(PlayerIndex index)
+            : this(AvatarDescription.FromGamer(Gamer.SignedInGamers[index]))
         {
-            throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Starts in the bind pose; each bone's entity hangs under its parent bone's entity,
+        /// the root's under the avatar.
+        /// </summary>
         public Avatar(AvatarDescription description)
         {
-            throw new NotImplementedException();
+            _renderer = new AvatarRenderer(description);
+            _bones = (Matrix[])AvatarRenderer.BindPose.Clone();
+            _parts = new Entity[_bones.Length];
+            for (int i = 0; i < _bones.Length; i++)
+            {
+                _parts[i] = new Entity();
+                _parts[i].LocalToParent = _bones[i];
+                int parent = AvatarRenderer.ParentBones[i];
+                (parent < 0 ? this : _parts[parent]).Children.Add(_parts[i]);
+            }
+
+            Animations = new AvatarAnimationSet(_bones);
         }
 
         public AvatarRendererState AvatarState
         {
-            get { throw new NotImplementedException(); }
+            get { return _renderer.State; }
         }
 
         public Entity GetAvatarPart(AvatarBone bone)
         {
-            throw new NotImplementedException();
+            return _parts[(int)bone];
         }
 
         protected override void OnUpdate(GameTime gameTime)
         {
-            throw new NotImplementedException();
+            if (Animations.Current != null)
+                Animations.Current.Update(gameTime.ElapsedGameTime);
+            for (int i = 0; i < _bones.Length; i++)
+                _parts[i].LocalToParent = _bones[i];
+            base.OnUpdate(gameTime);
         }
 
         public override void Draw(GraphicsDevice device, GameTime gameTime, Matrix view, Matrix projection)
         {
-            throw new NotImplementedException();
+            _renderer.World = LocalToWorld;
+            _renderer.View = view;
+            _renderer.Projection = projection;
+            _renderer.Draw(device, _bones);
         }
     }
 
@@ -61,14 +86,30 @@ namespace DRARAVAN.Avatars
     /// </summary>
     public class AvatarAnimationSet
     {
-        public AnimationPlayer Play(string name)
+        internal AnimationPlayer Current;
+        private Matrix[] _bones;
+
+        internal AvatarAnimationSet(Matrix[] bones)
         {
-            throw new NotImplementedException();
+            _bones = bones;
         }
 
+        public AnimationPlayer Play(string name)
+        {
+            return Play(name, 0);
+        }
+
+        /// <summary>
+        /// Plays the registered clip from startProgress (0 to 1), with its registered looping,
+        /// starting over from the bind pose.
+        /// </summary>
         public AnimationPlayer Play(string name, float startProgress)
         {
-            throw new NotImplementedException();
+            AvatarAnimationManager manager = AvatarAnimationManager.Instance;
+            Array.Copy(AvatarRenderer.BindPose, _bones, _bones.Length);
+            Current = new AnimationPlayer(manager.Clips[name], _bones, manager.Looping[name]);
+            Current.Progress = startProgress;
+            return Current;
         }
     }
 
@@ -78,10 +119,13 @@ namespace DRARAVAN.Avatars
     public class AvatarAnimationManager
     {
         public static readonly AvatarAnimationManager Instance = new AvatarAnimationManager();
+        internal Dictionary<string, AnimationClip> Clips = new Dictionary<string, AnimationClip>();
+        internal Dictionary<string, bool> Looping = new Dictionary<string, bool>();
 
         public void RegisterAnimation(string name, AnimationClip clip, bool looping)
         {
-            throw new NotImplementedException();
+            Clips[name] = clip;
+            Looping[name] = looping;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace DRARAVAN.Drawing
 
         public Matrix View
         {
-            get { throw new NotImplementedException(); }
+            get { return Matrix.Invert(LocalToWorld); }
         }
 
         public abstract Matrix GetProjection(float aspectRatio);
@@ -21,13 +21,17 @@ namespace DRARAVAN.Drawing
 
     public class PerspectiveCamera : Camera
     {
-        public float FieldOfView = MathHelper.PiOver4;
+        /// <summary>
+        /// Vertical; by default 2 units tall at 1.5 units away, so a fan camera 1.5 from an avatar
+        /// and 1 up fills a 1x2 card with it at full size.
+        /// </summary>
+        public float FieldOfView = 2 * (float)Math.Atan(1 / 1.5);
         public float NearPlane = 0.1f;
         public float FarPlane = 1000f;
 
         public override Matrix GetProjection(float aspectRatio)
         {
-            throw new NotImplementedException();
+            return Matrix.CreatePerspectiveFieldOfView(FieldOfView, aspectRatio, NearPlane, FarPlane);
         }
     }
 }

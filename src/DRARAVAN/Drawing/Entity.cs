@@ -38,20 +38,21 @@ namespace DRARAVAN.Drawing
             get { return _children; }
         }
 
+        /// <summary>Scale, then rotation, then position; setting it decomposes the matrix.</summary>
         public Matrix LocalToParent
         {
-            get { throw new NotImplementedException(); }
-            set { throw new NotImplementedException(); }
+            get { return Matrix.CreateScale(LocalScale) * Matrix.CreateFromQuaternion(LocalRotation) * Matrix.CreateTranslation(LocalPosition); }
+            set { value.Decompose(out LocalScale, out LocalRotation, out LocalPosition); }
         }
 
         public Matrix LocalToWorld
         {
-            get { throw new NotImplementedException(); }
+            get { return _parent == null ? LocalToParent : LocalToParent * _parent.LocalToWorld; }
         }
 
         public Matrix WorldToLocal
         {
-            get { throw new NotImplementedException(); }
+            get { return Matrix.Invert(LocalToWorld); }
         }
 
         /// <summary>
@@ -59,7 +60,13 @@ namespace DRARAVAN.Drawing
         /// </summary>
         public Scene Scene
         {
-            get { throw new NotImplementedException(); }
+            get
+            {
+                Entity root = this;
+                while (root._parent != null)
+                    root = root._parent;
+                return root as Scene;
+            }
         }
 
         public void RemoveFromParent()
@@ -78,7 +85,8 @@ namespace DRARAVAN.Drawing
         /// </summary>
         protected virtual void OnUpdate(GameTime gameTime)
         {
-            throw new NotImplementedException();
+            for (int i = 0; i < _children.Count; i++)
+                _children[i].Update(gameTime);
         }
 
         /// <summary>

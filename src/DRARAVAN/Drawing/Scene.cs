@@ -10,9 +10,55 @@ namespace DRARAVAN.Drawing
     /// </summary>
     public class Scene : Entity
     {
+        private List<Entity> _drawList = new List<Entity>();
+
+        /// <summary>
+        /// Restores back-face culling and linear sampling (a SpriteBatch may have changed them),
+        /// then draws each entity with its own blend and depth states.
+        /// </summary>
         public void Draw(GraphicsDevice device, GameTime gameTime, Camera camera)
         {
-            throw new NotImplementedException();
+            Matrix view = camera.View;
+            Matrix projection = camera.GetProjection(device.Viewport.AspectRatio);
+            device.RasterizerState = RasterizerState.CullCounterClockwise;
+            device.SamplerStates[0] = SamplerState.LinearWrap;
+            foreach (Entity entity in GetDrawList())
+            {
+                device.BlendState = entity.BlendState;
+                device.DepthStencilState = entity.DepthStencilState;
+                entity.Draw(device, gameTime, view, projection);
+            }
+        }
+
+        /// <summary>
+        /// The visible entities under the scene, depth first, stably sorted by DrawPriority.
+        /// </summary>
+        internal List<Entity> GetDrawList()
+        {
+            _drawList.Clear();
+            Collect(this);
+            for (int i = 1; i < _drawList.Count; i++)
+            {
+                Entity entity = _drawList[i];
+                int j = i;
+                for (; j > 0 && _drawList[j - 1].DrawPriority > entity.DrawPriority; j--)
+                    _drawList[j] = _drawList[j - 1];
+                _drawList[j] = entity;
+            }
+
+            return _drawList;
+        }
+
+        private void Collect(Entity parent)
+        {
+            foreach (Entity child in parent.Children)
+            {
+                if (child.Visible)
+                {
+                    _drawList.Add(child);
+                    Collect(child);
+                }
+            }
         }
     }
 

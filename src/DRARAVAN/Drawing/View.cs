@@ -20,7 +20,8 @@ namespace DRARAVAN.Drawing
 
         public virtual void Draw(GraphicsDevice device, GameTime gameTime)
         {
-            throw new NotImplementedException();
+            device.SetRenderTarget(Target);
+            OnAfterDraw(device, gameTime);
         }
 
         protected void OnAfterDraw(GraphicsDevice device, GameTime gameTime)
@@ -45,7 +46,10 @@ namespace DRARAVAN.Drawing
 
         public override void Draw(GraphicsDevice device, GameTime gameTime)
         {
-            throw new NotImplementedException();
+            device.SetRenderTarget(Target);
+            device.Clear(Camera.BackgroundColor);
+            Camera.Scene.Draw(device, gameTime, Camera);
+            OnAfterDraw(device, gameTime);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace DRARAVAN.Drawing.Particles
 
         public ParticleEmitter CreateEmitter(Game game)
         {
-            throw new NotImplementedException();
+            return new ParticleEmitter(game, this);
         }
     }
 
@@ -61,25 +61,80 @@ namespace DRARAVAN.Drawing.Particles
     public class ParticleEmitter : Entity
     {
         public bool Emitting;
+        private ParticleEffect _effect;
+        private BillboardBatch _batch;
+        private Particle[] _particles;
+        private int _count;
+        private float _toSpawn;
+        private Random _random = new Random();
+
+        private struct Particle
+        {
+            public Vector3 Position;
+            public Vector3 Velocity;
+            public float Age;
+        }
 
         public ParticleEmitter(Game game, ParticleEffect effect)
         {
-            throw new NotImplementedException();
+            _effect = effect;
+            _particles = new Particle[effect.MaxParticles];
+            _batch = new BillboardBatch(game, effect.MaxParticles);
         }
 
         public int ActiveParticles
         {
-            get { throw new NotImplementedException(); }
+            get { return _count; }
         }
 
+        /// <summary>
+        /// Ages and moves the particles (in world space), drops the expired ones, then spawns
+        /// new ones while Emitting, up to MaxParticles.
+        /// </summary>
         protected override void OnUpdate(GameTime gameTime)
         {
-            throw new NotImplementedException();
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            for (int i = 0; i < _count; )
+            {
+                Particle p = _particles[i];
+                p.Age += elapsed;
+                if (p.Age >= _effect.Lifetime.TotalSeconds)
+                {
+                    _particles[i] = _particles[--_count];
+                    continue;
+                }
+
+                p.Velocity += _effect.Gravity * elapsed;
+                p.Position += p.Velocity * elapsed;
+                _particles[i++] = p;
+            }
+
+            _toSpawn = Emitting ? _toSpawn + _effect.ParticlesPerSecond * elapsed : 0;
+            Vector3 origin = LocalToWorld.Translation;
+            for (; _toSpawn >= 1; _toSpawn--)
+            {
+                if (_count == _particles.Length)
+                    continue;
+                Vector3 spread = new Vector3((float)_random.NextDouble(), (float)_random.NextDouble(), (float)_random.NextDouble()) * 2 - Vector3.One;
+                _particles[_count].Position = origin;
+                _particles[_count].Velocity = _effect.Velocity + spread * _effect.VelocitySpread;
+                _particles[_count++].Age = 0;
+            }
+
+            base.OnUpdate(gameTime);
         }
 
         public override void Draw(GraphicsDevice device, GameTime gameTime, Matrix view, Matrix projection)
         {
-            throw new NotImplementedException();
+            _batch.Begin(BillBoardMode.FacingAll);
+            for (int i = 0; i < _count; i++)
+            {
+                float age = _particles[i].Age / (float)_effect.Lifetime.TotalSeconds;
+                float size = MathHelper.Lerp(_effect.StartSize, _effect.EndSize, age);
+                _batch.DrawCard(_effect.Texture, _particles[i].Position, Vector3.Up, new Vector2(size, size), Color.Lerp(_effect.StartColor, _effect.EndColor, age));
+            }
+
+            _batch.End(device, Matrix.Identity, view, projection);
         }
     }
 }
