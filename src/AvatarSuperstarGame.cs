@@ -1185,6 +1185,7 @@ namespace DRARAVAN.AvatarSuperstar
 
         void _songSelection_SongSelected(object sender, SongSelectScreen.SongSelectedEventArgs e)
         {
+            _uiGroup.PopScreen(_songSelection);
             _uiGroup.PushScreen(_inGameScreen);
             _selectedSong = e.Song;
             

@@ -77,7 +77,7 @@ namespace DRARAVAN.Tests
             _game.Press("A");
             Assert.Equal("AvtarIdle", _game.Mode);
             Assert.False(_game.Field<DSP>("_dsp").Running);
-            Assert.False(_game.Get(() => _game.Game._uiGroup.Contains(_game.Game._inGameScreen)));
+            Assert.Same(_game.Field<MenuScreen>("_mainMenu"), _game.Top);
         }
     }
 
