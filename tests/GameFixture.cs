@@ -21,8 +21,10 @@ namespace DRARAVAN.Tests
     /// </summary>
     public class GameFixture : IDisposable
     {
-        private BlockingCollection<Action> _work = new BlockingCollection<Action>();
-        private Thread _thread;
+        private static BlockingCollection<Action> _work = new BlockingCollection<Action>();
+        private static Thread _thread;
+        /// <summary>MonoGame runs the GL work of other threads when its loop calls this.</summary>
+        private static MethodInfo _runQueuedWork = typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
         public AvatarSuperstarGame Game;
 
         public GameFixture()
@@ -36,9 +38,13 @@ namespace DRARAVAN.Tests
         protected GameFixture(bool trial)
         {
             Guide.SetTrialModeForTest(trial);
-            _thread = new Thread(new ThreadStart(Loop));
-            _thread.IsBackground = true;
-            _thread.Start();
+            if (_thread == null)
+            {
+                // MonoGame's UI thread is the first that touches it: every game of the run shares it.
+                _thread = new Thread(new ThreadStart(Loop));
+                _thread.IsBackground = true;
+                _thread.Start();
+            }
             Run(() =>
             {
                 CommonAssembly.Initalize();
@@ -47,7 +53,7 @@ namespace DRARAVAN.Tests
             Assert.True(FramesUntil(() => Game.Loaded, 120), "the game did not finish loading");
         }
 
-        void Loop()
+        static void Loop()
         {
             foreach (Action action in _work.GetConsumingEnumerable())
                 action();
@@ -82,7 +88,10 @@ namespace DRARAVAN.Tests
             Run(() =>
             {
                 for (int i = 0; i < count; i++)
+                {
                     Game.RunOneFrame();
+                    _runQueuedWork.Invoke(null, null);
+                }
             });
         }
 
@@ -151,7 +160,6 @@ namespace DRARAVAN.Tests
         public void Dispose()
         {
             Run(() => Game.Dispose());
-            _work.CompleteAdding();
         }
     }
 
