@@ -61,6 +61,11 @@ namespace DRARAVAN.Tests
 
         public void Run(Action action)
         {
+            if (Thread.CurrentThread == _thread)
+            {
+                action();
+                return;
+            }
             Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {

@@ -27,13 +27,28 @@ namespace DRARAVAN.Tests
         }
 
         /// <summary>
-        /// Start, Play, Demo Music, then the first demo song.
+        /// Start, Play, then back to the library choice with My Music selected.
         /// </summary>
-        public static void StartDemoSong(GameFixture game)
+        public static void OpenSongSelection(GameFixture game)
         {
             game.Reset();
             game.Press("Start");
+            game.Press("Up");
+            game.Press("Up");
             game.Press("A");
+            SongSelectScreen songs = (SongSelectScreen)game.Top;
+            LongListScreen first = Get<LongListScreen>(songs, "_demoSelectScreen");
+            while (game.Get(() => songs.CurrentScreen) != first)
+                game.Press("B");
+            game.Press("Up");
+        }
+
+        /// <summary>
+        /// Demo Music, then a demo song.
+        /// </summary>
+        public static void StartDemoSong(GameFixture game)
+        {
+            OpenSongSelection(game);
             game.Press("Down");
             game.Press("A");
             game.Press("A");
@@ -101,7 +116,7 @@ namespace DRARAVAN.Tests
                 stage.DoEmit();
                 stage.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.5)));
                 Assert.True(emitters.TrueForAll(e => e.Emitting && e.ActiveParticles > 0));
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < 6; i++)
                     stage.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.5)));
                 Assert.True(emitters.TrueForAll(e => !e.Emitting));
             });

@@ -18,9 +18,7 @@ namespace DRARAVAN.Tests
         public DemoSongTests(GameFixture game)
         {
             _game = game;
-            _game.Reset();
-            _game.Press("Start");
-            _game.Press("A");
+            Reach.OpenSongSelection(game);
         }
 
         [Fact]
@@ -76,14 +74,12 @@ namespace DRARAVAN.Tests
         public MyMusicTests(FullGameFixture game)
         {
             _game = game;
-            _game.Reset();
+            Reach.OpenSongSelection(game);
         }
 
         [Fact]
         public void LibrarySongsAreListedWithArtistsAndPlay()
         {
-            _game.Press("Start");
-            _game.Press("A");
             _game.Press("A");
             _game.Press("A");
             SongSelectScreen songs = (SongSelectScreen)_game.Top;

@@ -54,6 +54,8 @@ namespace DRARAVAN.Tests
         public void PlayOpensSongSelection()
         {
             _game.Press("Start");
+            _game.Press("Up");
+            _game.Press("Up");
             _game.Press("A");
             Assert.IsType<SongSelectScreen>(_game.Top);
             _game.Press("B");
