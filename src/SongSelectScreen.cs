@@ -223,10 +223,12 @@ namespace DRARAVAN.AvatarSuperstar
 		private void _songSelectScreen_AfterDraw(object sender, DrawEventArgs e)
 		{
 			// This starts the lookup thread on the first draw after AddSongsThread pushes this
-			// screen. The flag is still false then, and no thread is running. Setting the flag
-			// true afterwards stops a second thread from starting on later frames.
+			// screen. The flag is still false then, and no thread is running. The flag is set
+			// before the thread starts, so its loop does not exit at once, and stays set so a
+			// second thread does not start on later frames.
 			if (!continueArtistLookup && _artistLookupThread == null)
 			{
+				continueArtistLookup = true;
 				_artistLookupThread = new Thread(new ThreadStart(ArtistLookupThread));
 				_artistLookupThread.Name = "Artist Lookup Thread";
 				_artistLookupThread.Start();

@@ -162,9 +162,13 @@ namespace DRARAVAN.Tests
             get { return Get(() => typeof(AvatarSuperstarGame).GetField("_currentGameMode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game).ToString()); }
         }
 
+        /// <summary>
+        /// The game's sound and DSP stop; the game is not disposed, since MonoGame's audio does
+        /// not start again in the same process once a game has shut it down.
+        /// </summary>
         public void Dispose()
         {
-            Run(() => Game.Dispose());
+            Reset();
         }
     }
 

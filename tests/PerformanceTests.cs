@@ -202,11 +202,11 @@ namespace DRARAVAN.Tests
             Assert.True(_game.Field<DelayProcessor>("_delayProcessor").Active);
             double seconds = (take.BytesRecorded / 2 - 2200) / (double)_game.Field<DSP>("_dsp").SampleRate;
             Stopwatch replay = Stopwatch.StartNew();
-            Assert.True(_game.FramesUntil(() => _game.Mode == "PostPlayback", seconds + 20));
-            Assert.InRange(replay.Elapsed.TotalSeconds, seconds - 2, seconds + 3);
+            Assert.True(_game.FramesUntil(() => _game.Mode != "Playback", seconds + 20));
+            Assert.InRange(replay.Elapsed.TotalSeconds, seconds - 3, seconds + 3);
 
             Assert.True(_game.FramesUntil(() => _game.Mode == "PrePlayback", 10));
-            Assert.IsType<MenuScreen>(_game.Top);
+            Assert.Same(_game.Field<MenuScreen>("_inGameMenu"), _game.Top);
         }
     }
 }

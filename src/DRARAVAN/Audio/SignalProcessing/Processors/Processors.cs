@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Xna.Framework.Audio;
 using DRARAVAN.Multimedia.Audio;
@@ -158,7 +159,7 @@ namespace DRARAVAN.Audio.SignalProcessing.Processors
     /// </summary>
     public class OutputProcessor : Processor, IDisposable
     {
-        const int MaxBuffers = 6;
+        const int MaxBuffers = 12;
 
         public bool WaitForOutput;
 
@@ -177,13 +178,34 @@ namespace DRARAVAN.Audio.SignalProcessing.Processors
             _instance.Play();
         }
 
+        /// <summary>
+        /// Raised once a frame while few buffers are pending: everything queued goes out as one
+        /// buffer, so a slow frame rate does not starve the speaker.
+        /// </summary>
         void _instance_BufferNeeded(object sender, EventArgs e)
         {
             byte[] buffer;
-            if (_queue.IsEmpty && Dsp.Running)
-                _instance.SubmitBuffer(_silence);
+            List<byte[]> blocks = new List<byte[]>();
+            int length = 0;
             while (_queue.TryDequeue(out buffer))
-                _instance.SubmitBuffer(buffer);
+            {
+                blocks.Add(buffer);
+                length += buffer.Length;
+            }
+            if (length == 0)
+            {
+                if (Dsp.Running)
+                    _instance.SubmitBuffer(_silence);
+                return;
+            }
+            byte[] merged = new byte[length];
+            length = 0;
+            foreach (byte[] block in blocks)
+            {
+                Buffer.BlockCopy(block, 0, merged, length, block.Length);
+                length += block.Length;
+            }
+            _instance.SubmitBuffer(merged);
         }
 
         internal override void Stop()
