@@ -57,20 +57,13 @@ namespace DRARAVAN.Drawing.UI
             ControllerButtons pressed = controller.PressedButtons;
             if (MenuItems.Count > 0)
             {
-                int index = MathHelper.Clamp(_selectedIndex, 0, MenuItems.Count - 1);
-                if (pressed.Up && index > 0)
-                    index--;
-                if (pressed.Down && index < MenuItems.Count - 1)
-                    index++;
-                if (index != _selectedIndex)
-                    MenuScreen.PlaySound(SelectSound);
-                _selectedIndex = index;
+                _selectedIndex = MenuScreen.MoveSelection(_selectedIndex, MenuItems.Count, pressed, SelectSound);
 
                 if (pressed.A)
                 {
                     MenuScreen.PlaySound(ClickSound);
                     if (Clicked != null)
-                        Clicked(this, new SelectedEventArgs(MenuItems[index].Tag));
+                        Clicked(this, new SelectedEventArgs(MenuItems[_selectedIndex].Tag));
                 }
             }
 

@@ -76,21 +76,29 @@ namespace DRARAVAN.Drawing.UI
             if (MenuItems.Count == 0)
                 return;
             ControllerButtons pressed = controller.PressedButtons;
-            int index = MathHelper.Clamp(_selectedIndex, 0, MenuItems.Count - 1);
-            if (pressed.Up && index > 0)
-                index--;
-            if (pressed.Down && index < MenuItems.Count - 1)
-                index++;
-            if (index != _selectedIndex)
-                PlaySound(SelectSound);
-            _selectedIndex = index;
+            _selectedIndex = MoveSelection(_selectedIndex, MenuItems.Count, pressed, SelectSound);
 
             if (pressed.A)
             {
                 PlaySound(ClickSound);
                 if (MenuItemSelected != null)
-                    MenuItemSelected(this, new SelectedMenuItemArgs(MenuItems[index]));
+                    MenuItemSelected(this, new SelectedMenuItemArgs(MenuItems[_selectedIndex]));
             }
+        }
+
+        /// <summary>
+        /// Up and down move the selection within the list; a move plays the select sound.
+        /// </summary>
+        internal static int MoveSelection(int selected, int count, ControllerButtons pressed, string selectSound)
+        {
+            int index = MathHelper.Clamp(selected, 0, count - 1);
+            if (pressed.Up && index > 0)
+                index--;
+            if (pressed.Down && index < count - 1)
+                index++;
+            if (index != selected)
+                PlaySound(selectSound);
+            return index;
         }
 
         internal static void PlaySound(string cueName)
