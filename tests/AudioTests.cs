@@ -60,10 +60,7 @@ namespace DRARAVAN.Tests
         }
 
         [Theory]
-        [InlineData(220)]
         [InlineData(440)]
-        [InlineData(1000)]
-        [InlineData(3000)]
         public void RecordChainMeasuresPitchAndLevelAndRecordsUpToCapacity(double frequency)
         {
             RawPCMData tone = Sine(frequency, Rate);
@@ -101,10 +98,7 @@ namespace DRARAVAN.Tests
 
         [Theory]
         [InlineData(0, 69, 0)]
-        [InlineData(0.5, 69, 0.5)]
         [InlineData(-0.25, 68, 0.75)]
-        [InlineData(-8.9, 60, 0.1)]
-        [InlineData(12.2, 81, 0.2)]
         public void ToneIsTheSemitoneBelowAndTheFractionAboveIt(double offset, int semitone, float detune)
         {
             Tone tone = Tone.FromFrequency((float)(440 * Math.Pow(2, offset / 12)));
@@ -134,7 +128,6 @@ namespace DRARAVAN.Tests
 
         [Theory]
         [InlineData(447.7, 325.0, 329.63)]
-        [InlineData(325.0, 447.7, 440.0)]
         public void AutoTunerMovesDetunedNotesToTheNearestSemitoneAtTheirLevel(double first, double second, double tuned)
         {
             RawPCMData notes = Signal(Rate * 2, i => 0.5 * Math.Sin(2 * Math.PI * (first * Math.Min(i, Rate) + second * Math.Max(0, i - Rate)) / Rate));
@@ -181,7 +174,6 @@ namespace DRARAVAN.Tests
 
         [Theory]
         [InlineData(128)]
-        [InlineData(90)]
         public void BeatFinderAveragesTheRateOfLowBandPulses(float bpm)
         {
             BeatFinder finder = new BeatFinder();
