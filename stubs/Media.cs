@@ -200,8 +200,8 @@ namespace Microsoft.Xna.Framework.Media
         private static List<float> _mono = new List<float>();
         private static long _monoStart;
         private static float[] _buffer = new float[0];
-        private static double[] _re = new double[FftSize];
-        private static double[] _im = new double[FftSize];
+        private static float[] _re = new float[FftSize];
+        private static float[] _im = new float[FftSize];
 
         public static bool IsRepeating
         {
@@ -311,10 +311,10 @@ namespace Microsoft.Xna.Framework.Media
                 float sample = i < _mono.Count ? _mono[i] : 0;
                 if (i < 256)
                     data.SampleData[i] = Math.Clamp(sample, -1f, 1f);
-                _re[i] = sample * (0.5 - 0.5 * Math.Cos(2 * Math.PI * i / FftSize));
+                _re[i] = sample * (float)(0.5 - 0.5 * Math.Cos(2 * Math.PI * i / FftSize));
                 _im[i] = 0;
             }
-            Fft(_re, _im);
+            DRARAVAN.Audio.SignalProcessing.DSP.FFT(_re, _im, false);
 
             double binWidth = (double)_reader.SampleRate / FftSize;
             double fullScale = FftSize * FftSize / 16.0;
@@ -324,46 +324,9 @@ namespace Microsoft.Xna.Framework.Media
                 int hi = Math.Max(lo + 1, (int)(20 * Math.Pow(1000, (k + 1) / 256.0) / binWidth));
                 double power = 0;
                 for (int j = lo; j < hi && j < FftSize / 2; j++)
-                    power = Math.Max(power, _re[j] * _re[j] + _im[j] * _im[j]);
+                    power = Math.Max(power, (double)_re[j] * _re[j] + (double)_im[j] * _im[j]);
                 if (power > 0)
                     data.FrequencyData[k] = (float)Math.Clamp(1 + Math.Log10(power / fullScale) / 8, 0, 1);
-            }
-        }
-
-        /// <summary>
-        /// In-place radix-2 FFT.
-        /// </summary>
-        private static void Fft(double[] re, double[] im)
-        {
-            int n = re.Length;
-            for (int i = 1, j = 0; i < n; i++)
-            {
-                int bit = n >> 1;
-                for (; (j & bit) != 0; bit >>= 1)
-                    j ^= bit;
-                j |= bit;
-                if (i < j)
-                {
-                    (re[i], re[j]) = (re[j], re[i]);
-                    (im[i], im[j]) = (im[j], im[i]);
-                }
-            }
-            for (int len = 2; len <= n; len <<= 1)
-            {
-                double angle = -2 * Math.PI / len;
-                for (int i = 0; i < n; i += len)
-                {
-                    for (int k = 0; k < len / 2; k++)
-                    {
-                        double wr = Math.Cos(angle * k), wi = Math.Sin(angle * k);
-                        int a = i + k, b = a + len / 2;
-                        double tr = re[b] * wr - im[b] * wi, ti = re[b] * wi + im[b] * wr;
-                        re[b] = re[a] - tr;
-                        im[b] = im[a] - ti;
-                        re[a] += tr;
-                        im[a] += ti;
-                    }
-                }
             }
         }
     }
