@@ -154,12 +154,12 @@ namespace DRARAVAN.Tests
 
         public T Field<T>(string name)
         {
-            return Get(() => (T)typeof(AvatarSuperstarGame).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game));
+            return Get(() => Reach.Get<T>(Game, name));
         }
 
         public string Mode
         {
-            get { return Get(() => typeof(AvatarSuperstarGame).GetField("_currentGameMode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game).ToString()); }
+            get { return Field<object>("_currentGameMode").ToString(); }
         }
 
         /// <summary>
