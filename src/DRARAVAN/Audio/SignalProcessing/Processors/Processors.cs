@@ -153,9 +153,9 @@ namespace DRARAVAN.Audio.SignalProcessing.Processors
     /// Plays the blocks on the speakers through a DynamicSoundEffectInstance. Blocks wait in a
     /// queue of their own and are submitted from BufferNeeded, which MonoGame raises on the game
     /// thread (the only thread that may touch the instance's buffer queue) once at Play and then
-    /// once per finished buffer; while the DSP runs but no block is ready, a short silence keeps
-    /// the events coming. With WaitForOutput the DSP thread waits while more than MaxBuffers
-    /// blocks are pending, so a memory source plays in real time.
+    /// once per finished buffer; while the DSP runs but nothing is pending or ready, a short
+    /// silence keeps the events coming. With WaitForOutput the DSP thread waits while more than
+    /// MaxBuffers blocks are pending, so a memory source plays in real time.
     /// </summary>
     public class OutputProcessor : Processor, IDisposable
     {
@@ -179,8 +179,10 @@ namespace DRARAVAN.Audio.SignalProcessing.Processors
         }
 
         /// <summary>
-        /// Raised once a frame while few buffers are pending: everything queued goes out as one
-        /// buffer, so a slow frame rate does not starve the speaker.
+        /// Raised on the frame after a buffer finished: everything queued goes out as two buffers,
+        /// so the next event comes while the second half still plays and a slow frame rate does
+        /// not starve the speaker. Silence goes out only when nothing is pending, since a pending
+        /// buffer raises the next event itself and silence between blocks would lengthen the take.
         /// </summary>
         void _instance_BufferNeeded(object sender, EventArgs e)
         {
@@ -194,7 +196,7 @@ namespace DRARAVAN.Audio.SignalProcessing.Processors
             }
             if (length == 0)
             {
-                if (Dsp.Running)
+                if (Dsp.Running && _instance.PendingBufferCount == 0)
                     _instance.SubmitBuffer(_silence);
                 return;
             }
@@ -205,7 +207,10 @@ namespace DRARAVAN.Audio.SignalProcessing.Processors
                 Buffer.BlockCopy(block, 0, merged, length, block.Length);
                 length += block.Length;
             }
-            _instance.SubmitBuffer(merged);
+            int half = length / 4 * 2;
+            if (half > 0)
+                _instance.SubmitBuffer(merged, 0, half);
+            _instance.SubmitBuffer(merged, half, length - half);
         }
 
         internal override void Stop()
