@@ -435,7 +435,7 @@ namespace DRARAVAN.AvatarSuperstar
                 temp = "Score: C- Good";
             else if (percentScore <= 40)
                 temp = "Score: C Good";
-            else if (percentScore <= 50)
+            else if (percentScore <= 45)
                 temp = "Score: C+ Good";
             else if (percentScore <= 50)
                 temp = "Score: B- Great";

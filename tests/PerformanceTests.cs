@@ -207,6 +207,12 @@ namespace DRARAVAN.Tests
 
             Assert.True(_game.FramesUntil(() => _game.Mode == "PrePlayback", 10));
             Assert.Same(_game.Field<MenuScreen>("_inGameMenu"), _game.Top);
+
+            // Each grade has its own band: 48 % is a B-.
+            int samples = _game.Field<int>("scoreSamples");
+            FieldInfo total = typeof(AvatarSuperstarGame).GetField("totalScore", BindingFlags.NonPublic | BindingFlags.Instance);
+            _game.Run(() => total.SetValue(_game.Game, 0.48f * samples));
+            Assert.Equal("Score: B- Great", _game.Get(() => (string)Reach.Call(_game.Game, "getScoreText")));
         }
     }
 }
