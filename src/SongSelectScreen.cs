@@ -469,8 +469,11 @@ namespace DRARAVAN.AvatarSuperstar
 				
 				// The lookup queue and its index are static and hold items from the old library.
 				// Both are cleared together so the index never points at nodes outside the list.
-				_artistLookUp.Clear();
-				_artistList.Clear();
+				lock (_artistList)
+				{
+					_artistLookUp.Clear();
+					_artistList.Clear();
+				}
 
 				_songsThread = new Thread(new ThreadStart(AddSongsThread));
 				_songsThread.Name = "Fill Songs Thread";
@@ -507,12 +510,12 @@ namespace DRARAVAN.AvatarSuperstar
 		bool continueArtistLookup = false;
 		static LinkedListNode<SongSelectMenuSongItem> lookUpNode;
 		/// <summary>
-		/// Works through the artist queue front-first until continueArtistLookup is cleared. It
-		/// sleeps 250 ms when the queue is empty.
+		/// Works through the artist queue front-first until continueArtistLookup is cleared or a
+		/// newer lookup thread takes its place. It sleeps 250 ms when the queue is empty.
 		/// </summary>
 		public void ArtistLookupThread()
 		{
-				while (continueArtistLookup)
+				while (continueArtistLookup && _artistLookupThread == Thread.CurrentThread)
 				{
 					if (_artistList.Count == 0)
 					{
@@ -522,8 +525,11 @@ namespace DRARAVAN.AvatarSuperstar
 					{
 						// lookUpNode marks the item being fetched. It has already left the list,
 						// so QueueForInfoDownload must not try to move it.
-						lookUpNode = _artistList.First;
-						_artistList.Remove(lookUpNode);
+						lock (_artistList)
+						{
+							lookUpNode = _artistList.First;
+							_artistList.Remove(lookUpNode);
+						}
 						SongSelectMenuSongItem it = lookUpNode.Value;
 						try
 						{
@@ -542,20 +548,27 @@ namespace DRARAVAN.AvatarSuperstar
 						Thread.Sleep(10);
 						// The item's index entry is removed only after its artist is set. By then
 						// QueueForInfoDownload sees a non-null artist and will not queue it again.
-						_artistLookUp.Remove(it);
+						lock (_artistList)
+						{
+							_artistLookUp.Remove(it);
+						}
 
 					}
 				}
 
 				// If a song was chosen, its remaining data is loaded before the thread reports
-				// done by setting itself to null.
+				// done by setting itself to null. A replaced thread leaves the newer one's
+				// reference alone.
 				if (_selectedItem != null)
 				{
 					AvatarSuperstarGame.Instance.SuspendSystemUpdates();
 					_selectedItem.GetAllData();
 					AvatarSuperstarGame.Instance.ResumeSystemUpdates();
 				}
-				_artistLookupThread = null;
+				if (_artistLookupThread == Thread.CurrentThread)
+				{
+					_artistLookupThread = null;
+				}
 			
 
 		}
@@ -693,28 +706,31 @@ namespace DRARAVAN.AvatarSuperstar
 			public void QueueForInfoDownload()
 
 			{
-				if (_artist == null)
+				lock (_artistList)
 				{
-					LinkedListNode<SongSelectMenuSongItem> node;
-					if (_artistLookUp.TryGetValue(this, out node))
+					if (_artist == null)
 					{
-						
-						// The node is skipped when it is the one being fetched, or already first.
-						// Remove is done before AddFirst because a node cannot be linked twice.
-						if (node != lookUpNode && _artistList.First != node)
+						LinkedListNode<SongSelectMenuSongItem> node;
+						if (_artistLookUp.TryGetValue(this, out node))
 						{
-							_artistList.Remove(node);
-							//(we dont want it to be linked twice)
-							//re-add to the front queue
-							_artistList.AddFirst(node);
+						
+							// The node is skipped when it is the one being fetched, or already first.
+							// Remove is done before AddFirst because a node cannot be linked twice.
+							if (node != lookUpNode && _artistList.First != node)
+							{
+								_artistList.Remove(node);
+								//(we dont want it to be linked twice)
+								//re-add to the front queue
+								_artistList.AddFirst(node);
 							
+							}
 						}
-					}
-					else
-					{
-						// AddLast returns the node, and it is kept so the item can later be moved
-						// without searching the list.
-						_artistLookUp[this] = _artistList.AddLast(this);
+						else
+						{
+							// AddLast returns the node, and it is kept so the item can later be moved
+							// without searching the list.
+							_artistLookUp[this] = _artistList.AddLast(this);
+						}
 					}
 				}
 			}
