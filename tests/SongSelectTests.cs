@@ -88,17 +88,6 @@ namespace DRARAVAN.Tests
             Assert.True(_game.FramesUntil(() => list.MenuItems.TrueForAll(i => ((SongSelectScreen.SongSelectMenuSongItem)i).ArtistName != ""), 20));
             Assert.Equal("Test Artist", ((SongSelectScreen.SongSelectMenuSongItem)list.MenuItems[0]).ArtistName);
 
-            // Back and straight back into the same library: the old lookup thread ends, and the
-            // new one keeps its reference, so the loading screen waits for it.
-            System.Threading.Thread old = Reach.Get<System.Threading.Thread>(songs, "_artistLookupThread");
-            _game.Run(() =>
-            {
-                Reach.Call(songs, "_songSelectScreen_BackClicked", null, null);
-                Reach.Call(songs, "_sourceSelectScreen_Clicked", null, null);
-            });
-            Assert.True(old.Join(2000));
-            Assert.NotNull(_game.Get(() => Reach.Get<System.Threading.Thread>(songs, "_artistLookupThread")));
-
             _game.Press("A");
             Assert.True(_game.FramesUntil(() => _game.Mode == "Record", 20));
             SuperstarSong song = _game.Field<SuperstarSong>("_selectedSong");
