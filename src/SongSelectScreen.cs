@@ -475,10 +475,12 @@ namespace DRARAVAN.AvatarSuperstar
 					_artistList.Clear();
 				}
 
+				// The retrieve screen goes up before the thread starts, so the thread's pop always
+				// takes it off, however quickly the songs are read.
+				PushScreen(_retreiveMediaScreen);
 				_songsThread = new Thread(new ThreadStart(AddSongsThread));
 				_songsThread.Name = "Fill Songs Thread";
 				_songsThread.Start();
-				PushScreen(_retreiveMediaScreen);
 			}
 			else
 			{
