@@ -403,7 +403,7 @@ namespace DRARAVAN.AvatarSuperstar
             Rectangle rect = viewport.TitleSafeArea;
             // Images are authored for a 1080-line screen and scaled by the real viewport height.
             // For example, at 720 lines the scale is 0.667.
-            float scale = (float)viewport.Height / (float)1080;
+            float scale = (float)viewport.Height / 1080;
             float imagaeWidth = _loadScreenBackGround.Width * scale;
             float imageHeight = _loadScreenBackGround.Height * scale;
             Rectangle imageRect = new Rectangle((int)(rect.Center.X - imagaeWidth / 2), (int)(rect.Center.Y - imageHeight / 2), (int)imagaeWidth, (int)imageHeight);
@@ -479,7 +479,7 @@ namespace DRARAVAN.AvatarSuperstar
                     size = _largeFont.MeasureString(text);
 
                     if (drawRecord)
-                        DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, text, new Vector2((float)(rect.Right - size.X), (float)y), Color.Green, Color.Black, 2);
+                        DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, text, new Vector2(rect.Right - size.X, y), Color.Green, Color.Black, 2);
 
       
                     y = rect.Top + _largeFont.LineSpacing;
@@ -487,46 +487,46 @@ namespace DRARAVAN.AvatarSuperstar
                     {
                         text = "Full Mode Only";
                         size = _medFont.MeasureString(text);
-                        DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2((float)(rect.X), (float)y), Color.White, Color.Black, 2);
+                        DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2(rect.X, y), Color.White, Color.Black, 2);
                     }
                     
                     y += _medFont.LineSpacing;
                     text = " SuperTune: " + (tunerActive ? "On" : "Off");
                     size = _medFont.MeasureString(text);
-                    float aspectScale = (float)size.Y / (float)ControllerImages.A.Height;
-                    int aspectWidth = (int)((float)ControllerImages.A.Width * aspectScale);
+                    float aspectScale = size.Y / ControllerImages.A.Height;
+                    int aspectWidth = (int)(ControllerImages.A.Width * aspectScale);
                     SpriteBatch.Draw(ControllerImages.A, new Rectangle(rect.X, y, aspectWidth, (int)size.Y), Color.White);
-                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2((float)rect.X+aspectWidth, (float)y), Guide.IsTrialMode ? Color.Gray : Color.White, Color.Black, 2); 
+                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2(rect.X+aspectWidth, y), Guide.IsTrialMode ? Color.Gray : Color.White, Color.Black, 2); 
 
                     y += _medFont.LineSpacing;
 
                     text = " Echo: " + (echoActive ? "On" : "Off");
                     size = _medFont.MeasureString(text);
-                    aspectScale = (float)size.Y / (float)ControllerImages.B.Height;
-                    aspectWidth = (int)((float)ControllerImages.B.Width * aspectScale);
+                    aspectScale = size.Y / ControllerImages.B.Height;
+                    aspectWidth = (int)(ControllerImages.B.Width * aspectScale);
                     SpriteBatch.Draw(ControllerImages.B, new Rectangle(rect.X, y, aspectWidth, (int)size.Y), Color.White);
-                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2((float)rect.X+aspectWidth, (float)y), Guide.IsTrialMode ? Color.Gray : Color.White, Color.Black, 2);
+                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2(rect.X+aspectWidth, y), Guide.IsTrialMode ? Color.Gray : Color.White, Color.Black, 2);
 
                     y += _medFont.LineSpacing;
                     text = " Menu";
                     size = _medFont.MeasureString(text);
-                    aspectScale = (float)size.Y / (float)ControllerImages.Start.Height;
-                    aspectWidth = (int)((float)ControllerImages.Start.Width * aspectScale);
+                    aspectScale = size.Y / ControllerImages.Start.Height;
+                    aspectWidth = (int)(ControllerImages.Start.Width * aspectScale);
                     SpriteBatch.Draw(ControllerImages.Start, new Rectangle(rect.X, y, aspectWidth, (int)size.Y), Color.White);
-                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2((float)rect.X+aspectWidth, (float)y), Color.White, Color.Black, 2);
+                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2(rect.X+aspectWidth, y), Color.White, Color.Black, 2);
 
                     y += _medFont.LineSpacing;
                     text = " Hide Controls";
                     size = _medFont.MeasureString(text);
-                    aspectScale = (float)size.Y / (float)ControllerImages.X.Height;
-                    aspectWidth = (int)((float)ControllerImages.X.Width * aspectScale);
+                    aspectScale = size.Y / ControllerImages.X.Height;
+                    aspectWidth = (int)(ControllerImages.X.Width * aspectScale);
                     SpriteBatch.Draw(ControllerImages.X, new Rectangle(rect.X, y, aspectWidth, (int)size.Y), Color.White);
-                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2((float)rect.X+aspectWidth, (float)y), Color.White, Color.Black, 2);                    
+                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2(rect.X+aspectWidth, y), Color.White, Color.Black, 2);                    
 
                     y = rect.Top;
                     text = getScoreText();
                     float x = rect.Left;
-                    DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, text, new Vector2(x, (float)y), Color.White, Color.Black, 2);
+                    DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, text, new Vector2(x, y), Color.White, Color.Black, 2);
 
                     // The song title and credits show for ten seconds after PreRecord or
                     // PrePlayback resets this timer. The timer only counts while its mode is being
@@ -562,7 +562,7 @@ namespace DRARAVAN.AvatarSuperstar
                 Viewport viewport = e.Device.Viewport;
                 Rectangle rect = viewport.TitleSafeArea;               
 
-                float scale = (float)e.Device.Viewport.Height / (float)1080;
+                float scale = (float)e.Device.Viewport.Height / 1080;
                 float width;
                 float height;
                 Rectangle workingRect;
@@ -684,7 +684,7 @@ namespace DRARAVAN.AvatarSuperstar
 
             Viewport viewport = e.Device.Viewport;
             Rectangle rect = viewport.TitleSafeArea;
-            float scale = (float)e.Device.Viewport.Height / (float)1080;
+            float scale = (float)e.Device.Viewport.Height / 1080;
             float imagaeWidth = _LogoSmall.Width * scale;
             float imageHeight = _LogoSmall.Height * scale;
             Rectangle imageRect = new Rectangle((int)(rect.Center.X - imagaeWidth / 2), rect.Top, (int)imagaeWidth, (int)imageHeight);
@@ -701,7 +701,7 @@ namespace DRARAVAN.AvatarSuperstar
                 {
                     string text = "CastleMiner Promo Code: " + CastleMinerPromoCode.UserCode;
                     Vector2 size = _medFont.MeasureString(text);
-                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2(rect.Center.X - size.X / 2, (float)rect.Bottom - (size.Y)), Color.White, Color.Black, 1);
+                    DrawingTools.DrawOutlinedText(SpriteBatch, _medFont, text, new Vector2(rect.Center.X - size.X / 2, rect.Bottom - size.Y), Color.White, Color.Black, 1);
                 }
             }
 
@@ -1390,7 +1390,7 @@ namespace DRARAVAN.AvatarSuperstar
         {
             Viewport viewport = e.Device.Viewport;
             Rectangle rect = viewport.TitleSafeArea;
-            float scale = (float)e.Device.Viewport.Height / (float)1080;
+            float scale = (float)e.Device.Viewport.Height / 1080;
             float imagaeWidth = _UpSellImg.Width * scale;
             float imageHeight = _UpSellImg.Height * scale;
             Rectangle imageRect = new Rectangle((int)(rect.Center.X - imagaeWidth / 2), (int)(rect.Center.Y - imageHeight / 2), (int)imagaeWidth, (int)imageHeight);
@@ -1412,7 +1412,7 @@ namespace DRARAVAN.AvatarSuperstar
         {
             Viewport viewport = e.Device.Viewport;
             Rectangle rect = viewport.TitleSafeArea;
-            float scale = (float)e.Device.Viewport.Height / (float)1080;
+            float scale = (float)e.Device.Viewport.Height / 1080;
             float imagaeWidth = _StartScreenImg.Width * scale;
             float imageHeight = _StartScreenImg.Height * scale;
             Rectangle imageRect = new Rectangle((int)(rect.Center.X - imagaeWidth / 2), (int)(rect.Center.Y - imageHeight / 2), (int)imagaeWidth, (int)imageHeight);
@@ -1675,7 +1675,7 @@ namespace DRARAVAN.AvatarSuperstar
                         // The camera, avatar and fans are driven at 0.45 of the beat rate in beats
                         // per second. For example, 120 BPM gives 2 × 0.45 = 0.9. Readings outside
                         // the range 50 to 200 are ignored and the last speed is kept.
-                        float scale = (float)beatFinder.AverageBMP / 60.0f * 0.45f;
+                        float scale = beatFinder.AverageBMP / 60.0f * 0.45f;
                         _cameraPlayer.Speed = scale;
 
                         _avatarAnimator.Speed = scale;
@@ -1720,7 +1720,7 @@ namespace DRARAVAN.AvatarSuperstar
                         // example, a detune of 0.8 folds to 0.2, doubles to 0.4, and scores 0.6.
                         if ((tone.Detune >= 0 && tone.Detune <= 1))
                         {
-                            float level = (float)Math.Abs(tone.Detune);
+                            float level = Math.Abs(tone.Detune);
                             if (level > 0.5)
                                 level = 1 - level;
                             level = level * 2;

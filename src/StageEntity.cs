@@ -368,7 +368,7 @@ namespace DRARAVAN.AvatarSuperstar
             // Each emitter follows the skeleton bone with the same name, so every entry in
             // EmitterNames must be a bone in the stage model.
             for (int i = 0; i < _emitters.Count; i++)
-                (_emitters[i] as Entity).LocalToParent = Skeleton[(_emitters[i] as Entity).Name].Transform;
+                _emitters[i].LocalToParent = Skeleton[_emitters[i].Name].Transform;
         }
     }
 }
