@@ -582,9 +582,9 @@ namespace DRARAVAN.AvatarSuperstar
                 Rectangle toneRect = new Rectangle((int)(rect.Center.X - width / 2), (int)(rect.Bottom - height), (int)width, (int)height);
                 // The score average in [0, 1] maps to a needle angle of -45 to +45 degrees. 0.5,
                 // the value set in PreRecord, points straight up.
-                float stone = (scoreBufferAverage * 2 - 1) * 45 * (float)Math.PI / 180;
+                float needleAngle = (scoreBufferAverage * 2 - 1) * 45 * (float)Math.PI / 180;
                 SpriteBatch.Draw(_toneMeter, toneRect, Color.White);
-                SpriteBatch.Draw(_pointer, new Vector2(rect.Center.X, rect.Bottom), null, Color.White, stone, new Vector2(_pointer.Width / 2, _pointer.Height), scale, SpriteEffects.None, 0);
+                SpriteBatch.Draw(_pointer, new Vector2(rect.Center.X, rect.Bottom), null, Color.White, needleAngle, new Vector2(_pointer.Width / 2, _pointer.Height), scale, SpriteEffects.None, 0);
 
                 float level = _rtLevels.PeakLevel;
                 width = _vuMeter.Width * scale;
@@ -1436,12 +1436,12 @@ namespace DRARAVAN.AvatarSuperstar
             // The texture is cropped horizontally so the stage screen fills the viewport at the
             // viewport's aspect ratio. The crop width equals t.Height times the viewport aspect,
             // centred on the texture.
-            int height = t.Height * viewportWidth / viewportHeight;
-            Rectangle rect2 = new Rectangle((t.Width - height) / 2, 0, height, t.Height);
+            int cropWidth = t.Height * viewportWidth / viewportHeight;
+            Rectangle cropRect = new Rectangle((t.Width - cropWidth) / 2, 0, cropWidth, t.Height);
 
             SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
 
-            SpriteBatch.Draw(t, rect, rect2, Color.White);
+            SpriteBatch.Draw(t, rect, cropRect, Color.White);
 
             SpriteBatch.End();
         }

@@ -29,22 +29,19 @@ namespace DRARAVAN.AvatarSuperstar
         {
             base.OnUpdate(gameTime);
 
-            Matrix parentToLocal = this.WorldToLocal;
+            Matrix worldToLocal = this.WorldToLocal;
 
             for (int i = 0; i < cameras.Count; i++)
             {
                 // Brings the bone's world transform into this rig's local space so cameras, as
                 // children, end up at the bone.
-                Matrix objM = this.WorldBoneTransforms[this.Skeleton[cameras[i].Name].Index] * parentToLocal;
+                Matrix boneToLocal = this.WorldBoneTransforms[this.Skeleton[cameras[i].Name].Index] * worldToLocal;
 
                 Vector3 scale, trans;
                 Quaternion rot;
-                // Decompose outputs are scale, rotation, translation, so the variable named trans
-                // holds scale and scale holds translation; LocalPosition correctly gets
-                // translation.
-                objM.Decompose(out trans, out rot, out scale);
+                boneToLocal.Decompose(out scale, out rot, out trans);
 
-                cameras[i].LocalPosition = scale;
+                cameras[i].LocalPosition = trans;
                 cameras[i].LocalRotation = rot;
             }
         }
