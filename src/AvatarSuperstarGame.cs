@@ -763,7 +763,6 @@ namespace DRARAVAN.AvatarSuperstar
 
                 string text = "Plug in your microphone now";
                 Vector2 textSize = _largeFont.MeasureString(text);
-                float y = _largeFont.LineSpacing;
                 Viewport viewport = e.Device.Viewport;
                 Rectangle rect = viewport.TitleSafeArea; 
                 DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, text, new Vector2(e.Device.Viewport.Width / 2 - textSize.X / 2, rect.Top), Color.White, Color.Black, 2);
@@ -852,8 +851,7 @@ namespace DRARAVAN.AvatarSuperstar
             RawToRealProcessorGroup real = new RawToRealProcessorGroup();
             _dsp.Processors.Add(real);
 
-            RealLevelsProcessor level = new RealLevelsProcessor();
-            _rtLevels = level;
+            _rtLevels = new RealLevelsProcessor();
 
             spectralGroup = new RealToSpectralGroup();
             // The spectral group feeds only the tuner, and is enabled or disabled as a whole by
@@ -1339,7 +1337,6 @@ namespace DRARAVAN.AvatarSuperstar
         void _mainMenu_MenuItemSelected(object sender, SelectedMenuItemArgs e)
         {
             MainMenuItems item = (MainMenuItems)e.MenuItem.Tag;
-            SignedInGamer gamer = Gamer.SignedInGamers[Screen.SelectedPlayer];
             switch (item)
             {
                 default:
@@ -1519,8 +1516,7 @@ namespace DRARAVAN.AvatarSuperstar
             RawToRealProcessorGroup real = new RawToRealProcessorGroup();
             _dsp.Processors.Add(real);
 
-            RealLevelsProcessor level = new RealLevelsProcessor();
-            _rtLevels = level;
+            _rtLevels = new RealLevelsProcessor();
             real.Add(_rtLevels);
 
             RealToSpectralGroup spectral = new RealToSpectralGroup();

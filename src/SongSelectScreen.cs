@@ -130,7 +130,7 @@ namespace DRARAVAN.AvatarSuperstar
 
 			// These tags are the DemoItems values that the demo-select click handler switches on.
 			customItem = new SongSelectMenuTextItem(_largeFont, _medFont, "My Music", DemoItems.Custom);
-			_demoSelectScreen.MenuItems.Add((customItem));
+			_demoSelectScreen.MenuItems.Add(customItem);
 			_demoSelectScreen.MenuItems.Add(new SongSelectMenuTextItem(_largeFont, _medFont, "Demo Music", DemoItems.Demo));
 			//fillup the screens with other options. - fill each at start time, and when a new medialibrary is selected, fill songs
 
@@ -252,14 +252,12 @@ namespace DRARAVAN.AvatarSuperstar
 			{
 				string s = "Empty Music Library";
 				Vector2 size = _largeFont.MeasureString(s);
-				float yp = _largeFont.LineSpacing;
 				DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, s, new Vector2(vp.TitleSafeArea.Center.X - size.X / 2, vp.TitleSafeArea.Center.Y - size.Y / 2), Color.White, Color.Black, 2);
 			}
 			else
 			{
 				string s = "Choose Song";
 				Vector2 size = _largeFont.MeasureString(s);
-				float yp = _largeFont.LineSpacing;
 				DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, s, new Vector2(e.Device.Viewport.Width / 2 - size.X / 2, vp.TitleSafeArea.Top), Color.White, Color.Black, 2);
 			}
 
@@ -300,7 +298,6 @@ namespace DRARAVAN.AvatarSuperstar
 
 			string s = "Choose Library";
 			Vector2 size = _largeFont.MeasureString(s);
-			float yp = _largeFont.LineSpacing;
 			DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, s, new Vector2(e.Device.Viewport.Width / 2 - size.X / 2, vp.TitleSafeArea.Top), Color.White, Color.Black, 2);
 
 			SpriteBatch.End();
@@ -321,7 +318,6 @@ namespace DRARAVAN.AvatarSuperstar
 
 			string s = "Choose Song";
 			Vector2 size = _largeFont.MeasureString(s);
-			float yp = _largeFont.LineSpacing;
 			DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, s, new Vector2(e.Device.Viewport.Width / 2 - size.X / 2, vp.TitleSafeArea.Top), Color.White, Color.Black, 2);
 
 			SpriteBatch.End();
@@ -342,7 +338,6 @@ namespace DRARAVAN.AvatarSuperstar
 
 			string s = "Choose Library";
 			Vector2 size = _largeFont.MeasureString(s);
-			float yp = _largeFont.LineSpacing;
 			DrawingTools.DrawOutlinedText(SpriteBatch, _largeFont, s, new Vector2(e.Device.Viewport.Width / 2 - size.X / 2, vp.TitleSafeArea.Top), Color.White, Color.Black, 2);
 
 			SpriteBatch.End();
@@ -762,7 +757,7 @@ namespace DRARAVAN.AvatarSuperstar
 				}
 				else
 				{
-					nameFont = _medFont; ;
+					nameFont = _medFont;
 					artistFont = _smallFont;
 				}
 

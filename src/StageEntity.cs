@@ -238,10 +238,6 @@ namespace DRARAVAN.AvatarSuperstar
                 PerspectiveCamera camera1 = new PerspectiveCamera();
                 
 
-                Matrix a = Matrix.CreateLookAt(new Vector3(0, 1, -2), Vector3.Up, Vector3.Up);
-                Vector3 levLoc, levScale;
-                Quaternion levRot;
-                a.Decompose(out levScale, out levRot, out levLoc);
                 camera1.LocalPosition = new Vector3(0.0f, 1, -1.5f);
                 // Rotated 180 degrees so the camera at z=-1.5 looks back at the fan's front.
                 camera1.LocalRotation = Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.Pi); // rotate model 180 to look at user
