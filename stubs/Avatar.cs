@@ -127,7 +127,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public Matrix Projection;
         private AvatarDescription _description;
         private BasicEffect _effect;
-        private Matrix[] _absolute = new Matrix[17];
+        private Matrix[] _absolute = new Matrix[BindPose.Length];
 
         static AvatarRenderer()
         {

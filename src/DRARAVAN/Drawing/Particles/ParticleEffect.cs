@@ -129,9 +129,9 @@ namespace DRARAVAN.Drawing.Particles
             _batch.Begin(BillBoardMode.FacingAll);
             for (int i = 0; i < _count; i++)
             {
-                float age = _particles[i].Age / (float)_effect.Lifetime.TotalSeconds;
-                float size = MathHelper.Lerp(_effect.StartSize, _effect.EndSize, age);
-                _batch.DrawCard(_effect.Texture, _particles[i].Position, Vector3.Up, new Vector2(size, size), Color.Lerp(_effect.StartColor, _effect.EndColor, age));
+                float lifeFraction = _particles[i].Age / (float)_effect.Lifetime.TotalSeconds;
+                float size = MathHelper.Lerp(_effect.StartSize, _effect.EndSize, lifeFraction);
+                _batch.DrawCard(_effect.Texture, _particles[i].Position, Vector3.Up, new Vector2(size, size), Color.Lerp(_effect.StartColor, _effect.EndColor, lifeFraction));
             }
 
             _batch.End(device, Matrix.Identity, view, projection);

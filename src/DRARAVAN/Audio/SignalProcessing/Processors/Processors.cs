@@ -201,11 +201,11 @@ namespace DRARAVAN.Audio.SignalProcessing.Processors
                 return;
             }
             byte[] merged = new byte[length];
-            length = 0;
+            int offset = 0;
             foreach (byte[] block in blocks)
             {
-                Buffer.BlockCopy(block, 0, merged, length, block.Length);
-                length += block.Length;
+                Buffer.BlockCopy(block, 0, merged, offset, block.Length);
+                offset += block.Length;
             }
             int half = length / 4 * 2;
             if (half > 0)
