@@ -16,9 +16,19 @@ namespace DRARAVAN.Tests
 {
     static class Reach
     {
+        static FieldInfo Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+        }
+
         public static T Get<T>(object owner, string name)
         {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return (T)Field(owner, name).GetValue(owner);
+        }
+
+        public static void Set(object owner, string name, object value)
+        {
+            Field(owner, name).SetValue(owner, value);
         }
 
         public static object Call(object owner, string name, params object[] args)
@@ -210,8 +220,7 @@ namespace DRARAVAN.Tests
 
             // Each grade has its own band: 48 % is a B-.
             int samples = _game.Field<int>("scoreSamples");
-            FieldInfo total = typeof(AvatarSuperstarGame).GetField("totalScore", BindingFlags.NonPublic | BindingFlags.Instance);
-            _game.Run(() => total.SetValue(_game.Game, 0.48f * samples));
+            _game.Run(() => Reach.Set(_game.Game, "totalScore", 0.48f * samples));
             Assert.Equal("Score: B- Great", _game.Get(() => (string)Reach.Call(_game.Game, "getScoreText")));
         }
     }
